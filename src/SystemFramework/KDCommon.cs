@@ -301,7 +301,7 @@ namespace Kingdee.ERP.BI.MC.SystemFramework
             {
                 newSQL = newSQL.Replace(resultMatch[i], filterName[i]);
             }
-            if (newSQL.IndexOf("<C>") > 0)
+            if (newSQL.IndexOf("<C>") >= 0)
             {
                 //<C>loginInfo是否为帐套数据源<CT>3=3<CT7>
                 //<C>loginInfo是否为非帐套数据源<CF>5=3<CF7>
