@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -11,21 +10,21 @@ using Xunit;
 namespace Kingdee.ERP.BI.MC.SystemFramework.Tests
 {
     /// <summary>
-    /// 两个SQL Server替身：数仓数据库和非数仓数据库
+    /// 每个测试启动两个SQL Server替身：数仓和非数仓
     /// </summary>
-    public class Databases : IDisposable
+    public class DataWarehouseTests : IDisposable
     {
-        public string Warehouse;
-        public string Other;
-        private List<Process> _servers = new List<Process>();
+        private Process[] _servers = new Process[2];
+        private string _warehouse;
+        private string _other;
 
-        public Databases()
+        public DataWarehouseTests()
         {
-            Warehouse = Start("<DW><TAdmin_SystemProfile><FKey>AnalysisServer</FKey><FValue>olap</FValue></TAdmin_SystemProfile></DW>");
-            Other = Start("<DB><TAdmin_SystemProfile><FKey>Version</FKey><FValue>5.1</FValue></TAdmin_SystemProfile></DB>");
+            _warehouse = Start(0, "AnalysisServer");
+            _other = Start(1, "Version");
         }
 
-        public static int FreePort()
+        private static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -34,37 +33,23 @@ namespace Kingdee.ERP.BI.MC.SystemFramework.Tests
             return port;
         }
 
-        private string Start(string xml)
+        private string Start(int i, string key)
         {
             string data = Path.GetTempFileName();
-            File.WriteAllText(data, xml);
+            File.WriteAllText(data, "<DB><TAdmin_SystemProfile><FKey>" + key + "</FKey></TAdmin_SystemProfile></DB>");
             int port = FreePort();
-            ProcessStartInfo info = new ProcessStartInfo("mono", "SqlServer.exe " + port + " " + data);
-            info.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlServer.exe") + " " + port + " " + data);
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
-            Process server = Process.Start(info);
-            _servers.Add(server);
-            server.StandardOutput.ReadLine();
-            return "Data Source=127.0.0.1," + port + ";User ID=sa;Password=sa;Connect Timeout=5";
+            _servers[i] = Process.Start(info);
+            _servers[i].StandardOutput.ReadLine();
+            return "Data Source=127.0.0.1," + port + ";User ID=sa;Password=sa;Connect Timeout=2";
         }
 
         public void Dispose()
         {
-            foreach (Process server in _servers)
-            {
-                server.Kill();
-            }
-        }
-    }
-
-    public class DataWarehouseTests : IClassFixture<Databases>
-    {
-        private Databases _databases;
-
-        public DataWarehouseTests(Databases databases)
-        {
-            _databases = databases;
+            _servers[0].Kill();
+            _servers[1].Kill();
         }
 
         private static BIConnectionInfo Connect(string connectionString)
@@ -78,9 +63,9 @@ namespace Kingdee.ERP.BI.MC.SystemFramework.Tests
         [Fact]
         public void IsDWDataBaseLooksForAnalysisServer()
         {
-            Assert.True(KDCommon.IsDWDataBase(Connect(_databases.Warehouse)));
-            Assert.False(KDCommon.IsDWDataBase(Connect(_databases.Other)));
-            Assert.False(KDCommon.IsDWDataBase(Connect("Data Source=127.0.0.1," + Databases.FreePort() + ";Connect Timeout=1")));
+            Assert.True(KDCommon.IsDWDataBase(Connect(_warehouse)));
+            Assert.False(KDCommon.IsDWDataBase(Connect(_other)));
+            Assert.False(KDCommon.IsDWDataBase(Connect("Data Source=127.0.0.1," + FreePort() + ";Connect Timeout=1")));
         }
 
         [Fact]
@@ -89,10 +74,9 @@ namespace Kingdee.ERP.BI.MC.SystemFramework.Tests
             Hashtable filterValues = new Hashtable();
             filterValues["F"] = "KEY=AnalysisServer";
             string sql = "<C>select top 1 FKey from TAdmin_SystemProfile where FKey='{F.KEY}'</C><CT>select 1</CT><CF>select 0</CF>";
-            Assert.Equal("select 1", KDCommon.ParseSQL(sql, filterValues, Connect(_databases.Warehouse)));
-            Assert.Equal("select 0", KDCommon.ParseSQL(sql, filterValues, Connect(_databases.Other)));
-            Exception error = Assert.Throws<Exception>(delegate { KDCommon.ParseSQL("<C>select * from TNoSuchTable</C><CT>1</CT><CF>0</CF>", filterValues, Connect(_databases.Warehouse)); });
-            Assert.Equal("数据查询错误", error.Message);
+            Assert.Equal("select 1", KDCommon.ParseSQL(sql, filterValues, Connect(_warehouse)));
+            Assert.Equal("select 0", KDCommon.ParseSQL(sql, filterValues, Connect(_other)));
+            Assert.Equal("数据查询错误", Assert.Throws<Exception>(delegate { KDCommon.ParseSQL("<C>select * from T</C><CT>1</CT><CF>0</CF>", null, Connect(_warehouse)); }).Message);
         }
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for Microsoft SQL Server (the BI data warehouse), not the real server: it answers
-// Mono's SqlClient over TDS 7.4 on 127.0.0.1 with plain SELECTs computed from the tables of a
-// DataSet XML file. Usage: mono SqlServer.exe PORT DATA.xml
+// Stand-in for Microsoft SQL Server: answers SqlClient's plain SELECTs over TDS on 127.0.0.1 from
+// the tables of a DataSet XML file. Usage: mono SqlServer.exe PORT DATA.xml
 using System;
 using System.Data;
 using System.IO;
@@ -84,14 +83,10 @@ namespace Kingdee.ERP.BI.Stubs
             try
             {
                 Match match = _select.Match(sql);
-                if (!match.Success)
-                {
-                    throw new Exception("Incorrect syntax: " + sql);
-                }
-                DataTable table = _data.Tables[match.Groups[3].Value];
+                DataTable table = match.Success ? _data.Tables[match.Groups[3].Value] : null;
                 if (table == null)
                 {
-                    throw new Exception("Invalid object name '" + match.Groups[3].Value + "'.");
+                    throw new Exception("Unknown statement or table: " + sql);
                 }
                 //where条件按DataTable.Select的表达式求值
                 DataView view = new DataView(table, match.Groups[4].Value, "", DataViewRowState.CurrentRows);
