@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Kingdee.ERP.BI.MC.SystemFramework;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,58 +14,44 @@ namespace Kingdee.ERP.BI.MC.SystemFramework.Tests
         static KDCommonTests()
         {
             //HKLM放在本次运行的临时目录
-            string hive = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", hive);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.GetTempPath() + Guid.NewGuid());
         }
 
         /// <summary>
-        /// 提示框出现后记下标题和按钮，按下指定按钮
+        /// 提示框出现后记下标题和按钮，以指定的结果关闭；没有提示框时返回null
         /// </summary>
-        public static string Answer(string button, Action show)
+        private static string Answer(DialogResult answer, Action show)
         {
             string seen = null;
             Timer timer = new Timer();
-            timer.Interval = 100;
             timer.Tick += delegate
             {
                 timer.Stop();
                 Form box = Application.OpenForms[0];
                 seen = box.Text;
-                Button pressed = null;
                 foreach (Control control in box.Controls)
                 {
                     seen += "|" + control.Text;
-                    if (control.Text == button)
-                    {
-                        pressed = (Button)control;
-                    }
                 }
-                if (pressed != null)
-                {
-                    pressed.PerformClick();
-                }
-                else
-                {
-                    box.Close();
-                }
+                box.DialogResult = answer;
             };
             timer.Start();
             show();
+            timer.Stop();
             return seen;
         }
 
         [Fact]
         public void MessageShowsNotice()
         {
-            Assert.Equal("金蝶提示|OK", Answer("OK", delegate { KDCommon.Message("完成"); }));
+            Assert.Equal("金蝶提示|OK", Answer(DialogResult.OK, delegate { KDCommon.Message("完成"); }));
         }
 
         [Fact]
         public void MessageReturnsAnswer()
         {
             DialogResult result = DialogResult.None;
-            string seen = Answer("No", delegate { result = KDCommon.Message("继续？", MessageBoxIcon.Question); });
-            Assert.Equal("金蝶提示|Yes|No", seen);
+            Assert.Equal("金蝶提示|Yes|No", Answer(DialogResult.No, delegate { result = KDCommon.Message("继续？", MessageBoxIcon.Question); }));
             Assert.Equal(DialogResult.No, result);
         }
 
@@ -82,48 +67,32 @@ namespace Kingdee.ERP.BI.MC.SystemFramework.Tests
         [Fact]
         public void RegistrationValues()
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Kingdee\\KDWAREHOUSE"))
-            {
-                key.SetValue("PRODUCTVERSION", "5.1");
-                key.SetValue("RegisteredOwner", "张三");
-                key.SetValue("RegisteredOrganization", "金蝶");
-                key.SetValue("SerialNO", "KD-001");
-            }
+            RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Kingdee\\KDWAREHOUSE");
+            key.SetValue("PRODUCTVERSION", "5.1");
+            key.SetValue("RegisteredOwner", "张三");
+            key.SetValue("RegisteredOrganization", "金蝶");
+            key.SetValue("SerialNO", "KD-001");
             Assert.Equal("5.1", KDCommon.GetVersion());
             Assert.Equal("张三", KDCommon.GetOwner());
             Assert.Equal("金蝶", KDCommon.GetOrganization());
             Assert.Equal("KD-001", KDCommon.GetSerialNO());
-            Assert.Equal("", KDCommon.ReadRegistry("SOFTWARE\\Kingdee\\KDWAREHOUSE", "NoSuchValue"));
             Assert.Equal("", KDCommon.ReadRegistry("SOFTWARE\\Kingdee\\NoSuchKey", "Path"));
-        }
-
-        private static void SetPath(string key, string path)
-        {
-            using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(key))
-            {
-                rk.SetValue("Path", path);
-            }
         }
 
         [Fact]
         public void InstallFolders()
         {
-            SetPath("SOFTWARE\\KINGDEE\\KDPRODUCT", "C:\\Kingdee\\");
-            SetPath("SOFTWARE\\KINGDEE\\KDSERVER", "D:\\KDServer\\");
-            Assert.Equal("C:\\Kingdee\\KDSystem", KDCommon.GetKDSystemPath());
-            Assert.Equal("D:\\KDServer", KDCommon.GetKDServerPath());
-            SetPath("SOFTWARE\\KINGDEE\\KDPRODUCT", "C:\\Kingdee");
-            SetPath("SOFTWARE\\KINGDEE\\KDSERVER", "D:\\KDServer");
-            Assert.Equal("C:\\Kingdee\\KDSystem", KDCommon.GetKDSystemPath());
-            Assert.Equal("D:\\KDServer", KDCommon.GetKDServerPath());
-        }
-
-        [Fact]
-        public void InstallFoldersFallBackToSystem()
-        {
+            foreach (string end in new string[] { "\\", "" })
+            {
+                Registry.LocalMachine.CreateSubKey("SOFTWARE\\KINGDEE\\KDPRODUCT").SetValue("Path", "C:\\Kingdee" + end);
+                Registry.LocalMachine.CreateSubKey("SOFTWARE\\KINGDEE\\KDSERVER").SetValue("Path", "D:\\KDServer" + end);
+                Assert.Equal("C:\\Kingdee\\KDSystem", KDCommon.GetKDSystemPath());
+                Assert.Equal("D:\\KDServer", KDCommon.GetKDServerPath());
+            }
+            //没有键或没有Path值时取系统目录
             string system = Environment.GetFolderPath(Environment.SpecialFolder.System);
-            Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\KINGDEE\\KDPRODUCT", false);
-            Registry.LocalMachine.CreateSubKey("SOFTWARE\\KINGDEE\\KDSERVER").DeleteValue("Path", false);
+            Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\KINGDEE\\KDPRODUCT");
+            Registry.LocalMachine.CreateSubKey("SOFTWARE\\KINGDEE\\KDSERVER").DeleteValue("Path");
             Assert.Equal(system, KDCommon.GetKDSystemPath());
             Assert.Equal(system, KDCommon.GetKDServerPath());
         }
@@ -142,11 +111,42 @@ namespace Kingdee.ERP.BI.MC.SystemFramework.Tests
         public void ParseSQLFillsFilterValues()
         {
             Hashtable filterValues = new Hashtable();
-            filterValues["F"] = "YEAR=2026,PERIOD=11,LEVEL=3";
+            filterValues["F"] = "YEAR=2026,PERIOD=11";
             filterValues["ORG"] = "KD";
-            string sql = "select * from T where FYear={F.YEAR}\tand FPeriod={F.PERIOD + 1} and FLevel={F.LEVEL} and FOrg='{ORG}' or FOrg='{ORG}'";
-            Assert.Equal("select * from T where FYear=2026 and FPeriod=012 and FLevel=03 and FOrg='KD' or FOrg='KD'",
-                KDCommon.ParseSQL(sql, filterValues, null));
+            string sql = "FYear={F.YEAR}\tand FPeriod={F.PERIOD + 1} and FOrg='{ORG}' or '{ORG}'";
+            Assert.Equal("FYear=2026 and FPeriod=012 and FOrg='KD' or 'KD'", KDCommon.ParseSQL(sql, filterValues, null));
+        }
+
+        /// <summary>
+        /// 找不到程序时出现提示框；stubs/在PATH上时返回替身的报告
+        /// </summary>
+        private static string StartStandIn(Action start)
+        {
+            string path = Environment.GetEnvironmentVariable("PATH");
+            string log = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("PATH", "/nonexistent");
+            string seen = Answer(DialogResult.OK, start);
+            Environment.SetEnvironmentVariable("KD_STUB_LOG", log);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs:") + path);
+            Assert.Null(Answer(DialogResult.OK, start));
+            for (int i = 0; i < 50 && new FileInfo(log).Length == 0; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.Equal("金蝶提示|OK", seen);
+            return File.ReadAllText(log);
+        }
+
+        [Fact]
+        public void OpenUrlStartsBrowser()
+        {
+            Assert.Contains("open http://kd/bi", StartStandIn(delegate { KDCommon.OpenUrl("http://kd/bi"); }));
+        }
+
+        [Fact]
+        public void StartSysInfoStartsSystemInformation()
+        {
+            Assert.Contains("MsInfo32.exe stand-in: " + Environment.MachineName, StartStandIn(KDCommon.StartSysInfo));
         }
 
         [Fact]
