@@ -26,8 +26,7 @@ namespace Kingdee.ERP.BI.MC.SystemFramework
         }
         public static DialogResult Message(string info,MessageBoxIcon messageboxicon)
         {
-            DialogResult dialogResult =  MessageBox.Show(info,"金蝶提示",MessageBoxButtons.YesNo,messageboxicon);
-            return dialogResult;
+            return MessageBox.Show(info,"金蝶提示",MessageBoxButtons.YesNo,messageboxicon);
         }
 
         public static void WriteRegistry(string keyname,string  keyvalue) 
@@ -211,12 +210,10 @@ namespace Kingdee.ERP.BI.MC.SystemFramework
             {
                 foreach (string parameter in parseString.Split(splitchar1))
                 {
-                    string strParameter = parameter.ToString();
-                    string[] sList = { };
-                    sList = strParameter.Split(splitchar2);
+                    string[] sList = parameter.Split(splitchar2);
                     if (sList[0].Trim() == key)
                     {
-                        strOut = sList[1].ToString();
+                        strOut = sList[1];
                         //若是先查询年登记的会计期间，xxxx需要补全
                         if (key.ToUpper() == "LEVEL")
                         {
@@ -267,7 +264,7 @@ namespace Kingdee.ERP.BI.MC.SystemFramework
             for (int i = 0; i < matchArray.Count; i++)
             {
                 resultMatch[i] = matchArray[i].ToString();
-                filterAlias = resultMatch[i].ToString().Split('.');
+                filterAlias = resultMatch[i].Split('.');
                 if (filterAlias.Length > 0)
                 {
                     filterKey = filterAlias[0].Replace("{", "");
